@@ -166,6 +166,13 @@ namespace LANDETRO.FaxMaker.WCF.UpdateScheduler.Service
         {
             Logger.FileLogger.Info("Method: Dispose");
 
+            // Waits for a running timer tick and its jobs, which still use the fields released below.
+            using (var tickDone = new ManualResetEvent(false))
+            {
+                _jobScheduleTimer.Dispose(tickDone);
+                tickDone.WaitOne();
+            }
+
             _evtProcessJobs = null;
             _jobScheduleTimer = null;
             _applicationCulture = null;

@@ -1,0 +1,9 @@
+using System;
+
+namespace LANDETRO.FaxMaker.Settings.DataLayer
+{
+    public interface IUpdateSettingsData : IDisposable
+    {
+        UpdatesConfiguration GetUpdateSettings();
+    }
+}

@@ -1,0 +1,9 @@
+namespace LANDETRO.FaxMaker.WCF.Update.ServiceObjects
+{
+    public enum UpdateInstallationResult
+    {
+        Succeeded,
+        NothingToInstall,
+        Failed
+    }
+}
