@@ -90,6 +90,40 @@ namespace UpdateScheduler.Tests
         }
 
         [Fact]
+        public void Start_WithoutConfigurationRules_SchedulesTheCheckAlone()
+        {
+            Configuration config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+            ConnectionStringSettings rules = config.ConnectionStrings.ConnectionStrings["ConfigurationRules"];
+            config.ConnectionStrings.ConnectionStrings.Remove(rules);
+            config.Save();
+            ConfigurationManager.RefreshSection("connectionStrings");
+            try
+            {
+                using (new PluginMain())
+                {
+                    Assert.Contains("wakes up again on '" + DateTime.Today.AddDays(1), ReadLog());
+                }
+            }
+            finally
+            {
+                config.ConnectionStrings.ConnectionStrings.Add(new ConnectionStringSettings(rules.Name, rules.ConnectionString));
+                config.Save();
+                ConfigurationManager.RefreshSection("connectionStrings");
+            }
+        }
+
+        [Fact]
+        public void Dispose_StopsTheArmedTimer()
+        {
+            SetSettings(true, DateTime.Now.AddSeconds(2));
+
+            new PluginMain().Dispose();
+
+            Thread.Sleep(3000);
+            Assert.Empty(Requests);
+        }
+
+        [Fact]
         public void FailingJob_IsLogged()
         {
             _latest = "not a version";

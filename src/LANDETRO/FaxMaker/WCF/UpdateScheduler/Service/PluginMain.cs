@@ -66,10 +66,13 @@ namespace LANDETRO.FaxMaker.WCF.UpdateScheduler.Service
                 // recalculated, so both cannot resync at once.
                 _evtProcessJobs.Reset();
 
-                tasks = StartJobs();
-                _jobTasks.AddRange(tasks);
+                lock (_jobScheduler)
+                {
+                    tasks = StartJobs();
+                    _jobTasks.AddRange(tasks);
 
-                UpdateSchedulerTimer();
+                    UpdateSchedulerTimer();
+                }
             }
             catch (Exception exc)
             {
@@ -82,8 +85,7 @@ namespace LANDETRO.FaxMaker.WCF.UpdateScheduler.Service
                 _evtProcessJobs.Set();
 
                 WaitTasks(tasks);
-                // Tasks that faulted or were cancelled stay in the list.
-                _jobTasks.RemoveAll(x => x.Status == TaskStatus.RanToCompletion);
+                _jobTasks.RemoveAll(x => x.IsCompleted);
             }
         }
 
@@ -93,7 +95,10 @@ namespace LANDETRO.FaxMaker.WCF.UpdateScheduler.Service
             // settings.
             _evtProcessJobs.Wait();
 
-            UpdateSchedulerTimer();
+            lock (_jobScheduler)
+            {
+                UpdateSchedulerTimer();
+            }
         }
 
         private bool SyncJobs()
@@ -151,9 +156,10 @@ namespace LANDETRO.FaxMaker.WCF.UpdateScheduler.Service
 
             using (var settingsStore = DatabaseManager.GetUpdateOptionsStore())
             {
-                var updateConfig = settingsStore.GetUpdateSettings();
+                // Without a configuration rules connection there is no store, and only the check job.
+                var updateConfig = settingsStore?.GetUpdateSettings();
 
-                if (updateConfig.AutoUpdates)
+                if (updateConfig != null && updateConfig.AutoUpdates)
                 {
                     jobs.Add(CreateUpdateJob(updateConfig));
                 }
@@ -173,6 +179,7 @@ namespace LANDETRO.FaxMaker.WCF.UpdateScheduler.Service
                 tickDone.WaitOne();
             }
 
+            _evtProcessJobs.Dispose();
             _evtProcessJobs = null;
             _jobScheduleTimer = null;
             _applicationCulture = null;
