@@ -16,12 +16,12 @@ namespace LANDETRO.FaxMaker.WCF.UpdateScheduler.Service
         /// </summary>
         public static IUpdateSettingsData GetUpdateOptionsStore()
         {
-            var configStore = FaxMakerConfiguration.GetConfigurationRulesConnection();
-            if (configStore == null)
+            var rulesConnection = FaxMakerConfiguration.GetConfigurationRulesConnection();
+            if (rulesConnection == null)
                 return null;
 
             // The store is built from the connection string of the configuration rules database.
-            return FactoryDataConnection.GetUpdateSettingsStore(configStore.ConnectionString);
+            return FactoryDataConnection.GetUpdateSettingsStore(rulesConnection.ConnectionString);
         }
     }
 }
