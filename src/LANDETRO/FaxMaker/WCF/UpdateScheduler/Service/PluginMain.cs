@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using SchedulingFramework;
 using System.Threading;
 using System.Threading.Tasks;
 using LANDETRO.Common.WCF.Base;
+using LANDETRO.FaxMaker.Settings;
 using LANDETRO.FaxMaker.WCF.Update.ServiceObjects;
 using SchedulingFramework.Interfaces;
 using SchedulingFramework.Triggers;
@@ -27,8 +29,8 @@ namespace LANDETRO.FaxMaker.WCF.UpdateScheduler.Service
 
         private ManualResetEventSlim _evtProcessJobs;
         private Timer _jobScheduleTimer;
-        private System.Globalization.CultureInfo _applicationCulture;
-        private System.Globalization.CultureInfo _applicationUICulture;
+        private CultureInfo _applicationCulture;
+        private CultureInfo _applicationUICulture;
         private JobScheduler _jobScheduler;
         private List<Task> _jobTasks;
 
@@ -212,7 +214,7 @@ namespace LANDETRO.FaxMaker.WCF.UpdateScheduler.Service
         /// <summary>
         /// Create a Update job
         /// </summary>
-        private IJob CreateUpdateJob(LANDETRO.FaxMaker.Settings.UpdatesConfiguration updatesConfig)
+        private IJob CreateUpdateJob(UpdatesConfiguration updatesConfig)
         {
             // Start date is set 60 days in the past, matching the scheduling window, so a recent
             // configured occurrence can still produce a run.
